@@ -108,7 +108,7 @@ namespace pexplorel
 
             time.Text = dateTime.ToString("HH:mm");
             data.Text =dateTime.ToString("dd.MM.yyyy");
-            Disktoploring();
+            if (!isDragging) Disktoploring(); // не пересобираем рабочий стол во время перетаскивания
         }
 
         private void sotdown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -235,6 +235,8 @@ namespace pexplorel
                         try {
                             // Полный путь к файлу startmenudata.dat
                             List<string> array = new List<string>(File.ReadAllLines(Path.Combine(userpath, "Appdata", "data", "startmenudata.dat")));
+                            // Ищем строку плитки по её полям: индекс с запуска сдвигается после удалений
+                            num1 = array.IndexOf($"{name}*{exePath}*{deletePath}");
                             
                             // Проверяем, что индекс находится в пределах списка
                             if (num1 >= 0 && num1 < array.Count)
@@ -309,6 +311,16 @@ namespace pexplorel
             if (draggedElement != null)
             {
                 draggedElement.ReleaseMouseCapture();
+                // Сохраняем новое положение значка в его строке Desktop.dat
+                string desktopFile = Path.Combine(userpath, "Desktop.dat");
+                string[] lines = File.ReadAllLines(desktopFile);
+                string iconPath = (string)((FrameworkElement)draggedElement).Tag;
+                int index = Array.FindIndex(lines, l => l.Split('*')[0] == iconPath);
+                if (index >= 0)
+                {
+                    lines[index] = $"{iconPath}*{Convert.ToInt32(Canvas.GetLeft(draggedElement))}*{Convert.ToInt32(Canvas.GetTop(draggedElement))}";
+                    File.WriteAllLines(desktopFile, lines);
+                }
                 draggedElement = null;
             }
         }
@@ -385,7 +397,9 @@ namespace pexplorel
                     button.MouseUp += (sender, e) => Element_MouseUp(sender, e);
 
                     // Устанавливаем позицию
-                    button.Margin = new Thickness(Convert.ToInt32(item.Item2), Convert.ToInt32(item.Item3), 0, 0);
+                    Canvas.SetLeft(button, Convert.ToInt32(item.Item2));
+                    Canvas.SetTop(button, Convert.ToInt32(item.Item3));
+                    button.Tag = item.Item1; // путь файла: по нему находим строку в Desktop.dat
 
                     // Добавляем кнопку на рабочий стол
                     desktop.Children.Add(button);
