@@ -392,9 +392,10 @@ namespace pexplorel
 
                     // Добавляем действия при нажатии на кнопку
                     button.Click += (sender, e) => Process.Start(item.Item1);
-                    button.MouseDown += (sender, e) => Element_MouseDown(sender, e);
+                    // Button сам помечает нажатие и отпускание левой кнопки обработанными, поэтому ловим и обработанные
+                    button.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(Element_MouseDown), true);
                     button.MouseMove += (sender, e) => Element_MouseMove(sender, e);
-                    button.MouseUp += (sender, e) => Element_MouseUp(sender, e);
+                    button.AddHandler(UIElement.MouseUpEvent, new MouseButtonEventHandler(Element_MouseUp), true);
 
                     // Устанавливаем позицию
                     Canvas.SetLeft(button, Convert.ToInt32(item.Item2));
