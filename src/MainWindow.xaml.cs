@@ -93,7 +93,7 @@ namespace pexplorel
                 AddApp(wer[0], wer[1], wer[2],num1);
                 num1++;
             }
-           Disktoploring();
+           LoadDesktop();
         }
         void SendToBack() {
             IntPtr handle = new WindowInteropHelper(this).Handle;
@@ -108,7 +108,7 @@ namespace pexplorel
 
             time.Text = dateTime.ToString("HH:mm");
             data.Text =dateTime.ToString("dd.MM.yyyy");
-            if (!isDragging) Disktoploring(); // не пересобираем рабочий стол во время перетаскивания
+            if (!isDragging) LoadDesktop(); // не пересобираем рабочий стол во время перетаскивания
         }
 
         private void sotdown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -324,7 +324,7 @@ namespace pexplorel
                 draggedElement = null;
             }
         }
-        private void Disktoploring()
+        private void LoadDesktop()
         {
             // Чтение данных из файла
             var lines = File.ReadAllLines(Path.Combine(userpath, "Desktop.dat"));
