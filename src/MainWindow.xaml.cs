@@ -111,7 +111,7 @@ namespace pexplorel
             if (!isDragging) LoadDesktop(); // не пересобираем рабочий стол во время перетаскивания
         }
 
-        private void sotdown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void shutdown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
                      
                 Process.Start("shutdown", "/s /f /t 0");
@@ -129,7 +129,7 @@ namespace pexplorel
             Process.Start("shutdown", "/r /f /t 0");
             
         }
-        private void slepmode(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void hibernate(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
 
             Process.Start("shutdown", "/h");
