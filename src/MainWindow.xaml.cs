@@ -107,7 +107,7 @@ namespace pexplorel
             LoadRunningApps();
 
             time.Text = dateTime.ToString("HH:mm");
-            data.Text =dateTime.ToString("dd.MM.yyyy");
+            date.Text =dateTime.ToString("dd.MM.yyyy");
             if (!isDragging) LoadDesktop(); // не пересобираем рабочий стол во время перетаскивания
         }
 
