@@ -57,18 +57,17 @@ namespace pexplorel
             userpath = Path.Combine(path, "Users", user);
             username.Text = user;
 
-            ProcessStartInfo psw = new ProcessStartInfo("cmd", "/k Taskkill /IM explorer.exe /F");
-            Process.Start(psw);
+            Process.Start("cmd", "/k Taskkill /IM explorer.exe /F");
 
 
-            string _iconPath = Path.Combine(userpath, "Appdata", "data", "usericon.png");
-            if (File.Exists(_iconPath))
+            string iconPath = Path.Combine(userpath, "Appdata", "data", "usericon.png");
+            if (File.Exists(iconPath))
             {
-                usericon.Source = new BitmapImage(new Uri(_iconPath, UriKind.Absolute));
+                usericon.Source = new BitmapImage(new Uri(iconPath, UriKind.Absolute));
             }
             else
             {
-                MessageBox.Show("Иконка пользователя не найдена."+ _iconPath);
+                MessageBox.Show("Иконка пользователя не найдена."+ iconPath);
             }
 
 
@@ -79,19 +78,19 @@ namespace pexplorel
 
 
 
-            DispatcherTimer timerw = new DispatcherTimer();
-            timerw.Tick += new EventHandler(timer_Tick);
-            timerw.Interval = new TimeSpan(0,0,1);
-            timerw.Start();
+            DispatcherTimer timer = new DispatcherTimer();
+            timer.Tick += new EventHandler(timer_Tick);
+            timer.Interval = new TimeSpan(0,0,1);
+            timer.Start();
 
 
-            int num1 = 0;
+            int index = 0;
             SetStartMenuVisibility(menus);
-            foreach (var str in File.ReadLines(Path.Combine(userpath, "Appdata", "data", "startmenudata.dat")))
+            foreach (var line in File.ReadLines(Path.Combine(userpath, "Appdata", "data", "startmenudata.dat")))
             {
-                string [] wer = str.Split('*');
-                AddApp(wer[0], wer[1], wer[2],num1);
-                num1++;
+                string [] fields = line.Split('*');
+                AddApp(fields[0], fields[1], fields[2],index);
+                index++;
             }
            LoadDesktop();
         }
