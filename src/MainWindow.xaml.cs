@@ -39,7 +39,7 @@ namespace pexplorel
         private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
         [DllImport("user32.dll")]
         private static extern bool SetForegroundWindow(IntPtr hWnd);
-        private bool menus = false;
+        private bool isStartMenuVisible = false;
         string user = "TestUser";
         string path = File.ReadAllLines(@"System32\systemdata.dat")[0];
         string userpath;
@@ -85,7 +85,7 @@ namespace pexplorel
 
 
             int index = 0;
-            SetStartMenuVisibility(menus);
+            SetStartMenuVisibility(isStartMenuVisible);
             foreach (var line in File.ReadLines(Path.Combine(userpath, "Appdata", "data", "startmenudata.dat")))
             {
                 string [] fields = line.Split('*');
@@ -145,10 +145,10 @@ namespace pexplorel
 
         private void startbutton(object sender, MouseButtonEventArgs e)
         {
-            menus = !menus;
-            SetStartMenuVisibility(menus);
+            isStartMenuVisible = !isStartMenuVisible;
+            SetStartMenuVisibility(isStartMenuVisible);
         }
-        private void AddApp(string name, string exePath, string deletePath,int num1)
+        private void AddApp(string name, string exePath, string deletePath,int index)
         {
             if (!File.Exists(exePath)) return;
 
@@ -235,13 +235,13 @@ namespace pexplorel
                             // Полный путь к файлу startmenudata.dat
                             List<string> array = new List<string>(File.ReadAllLines(Path.Combine(userpath, "Appdata", "data", "startmenudata.dat")));
                             // Ищем строку плитки по её полям: индекс с запуска сдвигается после удалений
-                            num1 = array.IndexOf($"{name}*{exePath}*{deletePath}");
+                            index = array.IndexOf($"{name}*{exePath}*{deletePath}");
                             
                             // Проверяем, что индекс находится в пределах списка
-                            if (num1 >= 0 && num1 < array.Count)
+                            if (index >= 0 && index < array.Count)
                             {
                                 // Удаляем строку по индексу
-                                array.RemoveAt(num1);
+                                array.RemoveAt(index);
                             }
                             else
                             {
@@ -461,7 +461,7 @@ namespace pexplorel
                         Height = 60
                     };
 
-                    appButton.Click += (s, e) => SwitchToAppw(process);
+                    appButton.Click += (s, e) => SwitchToAppWindow(process);
                     TaskbarPanel.Children.Add(appButton);
                 }
                 catch
@@ -471,7 +471,7 @@ namespace pexplorel
             }
         }
 
-        private void SwitchToAppw(Process process)
+        private void SwitchToAppWindow(Process process)
         {
             SwitchToApp(process.MainWindowHandle);
             ShowWindow(process.MainWindowHandle,1);
